@@ -1,0 +1,55 @@
+using FluentValidation;
+
+namespace Plugin.SailPlay.App.Validators;
+
+public class PhoneValidator : AbstractValidator<string>
+{
+    public PhoneValidator()
+    {
+        RuleFor(item => item)
+            .NotEmpty()
+            .NotNull()
+            .Length(11, 12)
+            .Must(CheckRealCountryCode);
+    }
+
+    public new FluentValidation.Results.ValidationResult Validate(string context)
+    {
+        context ??= string.Empty;
+        context = context.Replace("+", string.Empty);
+        return base.Validate(context);
+    }
+
+    private bool CheckRealCountryCode(string value)
+    {
+        if (value.Length <= 4)
+        {
+            return false;
+        }
+
+        var codeValidator = new PhoneCountryCodeValidator();
+        bool validationResult;
+
+        validationResult = codeValidator.Validate(value.Substring(0, 4)).IsValid;
+        if (validationResult)
+        {
+            return true;
+        }
+
+        validationResult = codeValidator.Validate(value.Substring(0, 3)).IsValid;
+        if (validationResult)
+        {
+            return true;
+        }
+
+        validationResult = codeValidator.Validate(value.Substring(0, 2)).IsValid;
+        if (validationResult)
+        {
+            return true;
+        }
+
+        validationResult = codeValidator.Validate(value.Substring(0, 1)).IsValid;
+
+        return validationResult;
+    }
+}
