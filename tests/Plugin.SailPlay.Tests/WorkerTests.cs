@@ -67,7 +67,7 @@ public class WorkerTests : ConcurrentQueue<LogEvent>, ILogEventSink
         Log.Logger = new LoggerConfiguration().WriteTo.Sink(this).CreateLogger();
     }
 
-    public void Emit(LogEvent logEvent)
+    void ILogEventSink.Emit(LogEvent logEvent)
     {
         Enqueue(logEvent);
     }
