@@ -23,8 +23,7 @@ public class BonusLinkValidator : AbstractValidator<string>
 
     private bool BeAValidHost(string link)
     {
-        var hostContains = link.ToLower().Contains("premium.mts.ru".ToLower());
-        return hostContains;
+        return link.ToLower().Contains("premium.mts.ru");
     }
 
     private bool BeAValidGuid(string link)

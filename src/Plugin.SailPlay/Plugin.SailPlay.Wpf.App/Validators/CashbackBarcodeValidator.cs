@@ -25,8 +25,7 @@ public class CashbackBarcodeValidator : AbstractValidator<string>
         if (barcode.Contains("@") && barcode.Contains("&"))
         {
             barcode = barcode.Replace("@", "");
-            var isGuid = Guid.TryParse(barcode.Split('&')[0], out _);
-            return isGuid;
+            return Guid.TryParse(barcode.Split('&')[0], out _);
         }
 
         return false;

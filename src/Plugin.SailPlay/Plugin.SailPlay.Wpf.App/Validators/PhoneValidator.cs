@@ -28,28 +28,22 @@ public class PhoneValidator : AbstractValidator<string>
         }
 
         var codeValidator = new PhoneCountryCodeValidator();
-        bool validationResult;
 
-        validationResult = codeValidator.Validate(value.Substring(0, 4)).IsValid;
-        if (validationResult)
+        if (codeValidator.Validate(value.Substring(0, 4)).IsValid)
         {
             return true;
         }
 
-        validationResult = codeValidator.Validate(value.Substring(0, 3)).IsValid;
-        if (validationResult)
+        if (codeValidator.Validate(value.Substring(0, 3)).IsValid)
         {
             return true;
         }
 
-        validationResult = codeValidator.Validate(value.Substring(0, 2)).IsValid;
-        if (validationResult)
+        if (codeValidator.Validate(value.Substring(0, 2)).IsValid)
         {
             return true;
         }
 
-        validationResult = codeValidator.Validate(value.Substring(0, 1)).IsValid;
-
-        return validationResult;
+        return codeValidator.Validate(value.Substring(0, 1)).IsValid;
     }
 }

@@ -21,9 +21,7 @@ namespace Plugin.SailPlay.App.Validators
 
         private bool BeAValidQuickCheckinJson(string json)
         {
-            var contains = json.StartsWith("s_p:") || json.StartsWith("s-p:") || json.StartsWith("ы_зЖ");
-
-            return contains;
+            return json.StartsWith("s_p:") || json.StartsWith("s-p:") || json.StartsWith("ы_зЖ");
         }
     }
 }
