@@ -21,8 +21,7 @@ namespace Plugin.SailPlay.App.Workers
         {
             try
             {
-                var isInternetAvailable = IsInternetAvailable();
-                if (isInternetAvailable)
+                if (IsInternetAvailable())
                 {
                     _timeOfLostPings.ForEach(item => Log.Warning("The Internet was not available at the time of the check: {TimeOfLostPing}", item));
                     _timeOfLostPings.Clear();
@@ -42,11 +41,9 @@ namespace Plugin.SailPlay.App.Workers
         {
             var hostNames = new[] { "www.google.com", "www.sailplay.com" };
 
-            var isInternetAvailable = hostNames
+            return hostNames
                 .Select(IsHostAvailable)
                 .Any(item => item);
-
-            return isInternetAvailable;
         }
 
         internal bool IsHostAvailable(string hostName)
