@@ -21,7 +21,7 @@ namespace Plugin.SailPlay.App.Workers
     {
         private const string FiscalizedKey = "Fiscalized?";
         private Guid _yandexPaymentTypeId;
-        private Guid _spDiscountTypeId;
+        private Guid _sailPlayDiscountTypeId;
 
         private readonly IOperationService _operationService;
         private readonly IAtolConnectorClient _atolConnectorClient;
@@ -36,12 +36,12 @@ namespace Plugin.SailPlay.App.Workers
 
             _currentTerminalId = operationService.GetHostTerminal().Id;
             _yandexPaymentTypeId = operationService.GetYandexQuickPayPaymentType().Id;
-            _spDiscountTypeId = PluginContext.Operations.GetSailPlayDiscountPaymentType().Id;
+            _sailPlayDiscountTypeId = PluginContext.Operations.GetSailPlayDiscountPaymentType().Id;
             Start();
         }
         public override void Elapsed()
         {
-            _spDiscountTypeId = PluginContext.Operations.GetSailPlayDiscountPaymentType().Id;
+            _sailPlayDiscountTypeId = PluginContext.Operations.GetSailPlayDiscountPaymentType().Id;
             _yandexPaymentTypeId = _operationService.GetYandexQuickPayPaymentType().Id;
 
             var storeDepartmentId = new SailPlayConfigLoader().Load().StoreDepartmentId;
@@ -49,7 +49,7 @@ namespace Plugin.SailPlay.App.Workers
             var notFiscalisedOrders = new List<IOrder>();
             notFiscalisedOrders.AddRange(_operationService
                                    .GetOrders()
-                                   .Where(x => x.Status == Resto.Front.Api.Data.Orders.OrderStatus.Closed)
+                                   .Where(x => x.Status == OrderStatus.Closed)
                                    .Where(x => x.LastChangedTerminalId.Equals(_currentTerminalId))
                                    .Where(NotFiscalized)
                                    .Where(HaveFiscalizePayments));
@@ -59,7 +59,7 @@ namespace Plugin.SailPlay.App.Workers
 
             var closedOrders = _operationService
                                    .GetOrders()
-                                   .Where(x => x.Status == Resto.Front.Api.Data.Orders.OrderStatus.Closed);
+                                   .Where(x => x.Status == OrderStatus.Closed);
             Logger.Information("Все закрытые заказы: {Orders}", closedOrders.ToList().Select(x => $"{x.Number}:{x.Id}"));
 
             closedOrders = closedOrders.Where(x => x.LastChangedTerminalId.Equals(_currentTerminalId));
@@ -86,10 +86,10 @@ namespace Plugin.SailPlay.App.Workers
                         continue;
                     }
 
-                    var discountPaymentFromCalc = order.Payments.FirstOrDefault(x => x.Type.Id == _spDiscountTypeId);
+                    var discountPaymentFromCalc = order.Payments.FirstOrDefault(x => x.Type.Id == _sailPlayDiscountTypeId);
                     if (discountPaymentFromCalc == null)
                     {
-                        Logger.Information($"Из заказа была вручную удалена скидка из калка, скидки не будут учавствовать в рассчете фискализации");
+                        Logger.Information("Из заказа была вручную удалена скидка из калка, скидки не будут учавствовать в рассчете фискализации");
                         items.ForEach(x => x.Discount = 0);
                     }
 
@@ -127,10 +127,10 @@ namespace Plugin.SailPlay.App.Workers
             var retVal = new List<VatGroup>();
             foreach (var fiscalizationItem in fiscalizationItems)
             {
-                var exitedItem = retVal.FirstOrDefault(x => x.VatPercent == fiscalizationItem.VatPercent);
-                if (exitedItem != null)
+                var existingItem = retVal.FirstOrDefault(x => x.VatPercent == fiscalizationItem.VatPercent);
+                if (existingItem != null)
                 {
-                    exitedItem.Amount += fiscalizationItem.Amount;
+                    existingItem.Amount += fiscalizationItem.Amount;
                 }
                 else
                 {
@@ -167,9 +167,9 @@ namespace Plugin.SailPlay.App.Workers
         private bool HaveFiscalizePayments(IOrder order)
         {
             // Если надо фискализилась яндекс оплата 
-            var canFiscalizedByWhiteList = new PluginConfigLoader().Load().FiscalizeYandexPayment;
+            var canFiscalizeYandexPayment = new PluginConfigLoader().Load().FiscalizeYandexPayment;
             var retVal = false;
-            if (canFiscalizedByWhiteList)
+            if (canFiscalizeYandexPayment)
             {
                 retVal = order.Payments.Any(x => x.Type.Id == _yandexPaymentTypeId);
             }
